@@ -1,0 +1,236 @@
+using System;
+using System.Collections.Specialized;
+using System.IO;
+using System.Net;
+using classmon.Mon;
+using FenneRo;
+using LordaRel.MWLib;
+using Xunit;
+
+namespace Student.Tests
+{
+    [Collection("teacher")]
+    public class BackEndTests
+    {
+        TeacherFixture t;
+
+        public BackEndTests(TeacherFixture t)
+        {
+            this.t = t;
+        }
+
+        [Fact]
+        public void AnnouncementOnTheScanPortListsTheClass()
+        {
+            lock (Server.list) Server.list.Clear();
+            MonClient.scan_servers_begin();
+            try
+            {
+                Assert.True(TeacherFixture.WaitFor(() => TeacherFixture.Find(TeacherFixture.Id) != null, 10));
+            }
+            finally
+            {
+                MonClient.scan_servers_end();
+            }
+            Server s = TeacherFixture.Find(TeacherFixture.Id);
+            Assert.Equal(TeacherFixture.Room, s.classroom);
+            Assert.Equal("Teacher", s.teachername);
+            Assert.Equal(t.Host, s.udphost);
+        }
+
+        [Fact]
+        public void TeacherIdLookupListsTheClass()
+        {
+            lock (Server.list) Server.list.Clear();
+            Server.find_by_teacher_start(TeacherFixture.Id);
+            Assert.True(TeacherFixture.WaitFor(() => TeacherFixture.Find(TeacherFixture.Id) != null, 15));
+            Assert.Equal(t.Host, TeacherFixture.Find(TeacherFixture.Id).localhosts);
+            Assert.NotNull(t.WaitLine("lookup.cgi?cmd=connect&teacher=" + TeacherFixture.Id, 1));
+        }
+
+        [Fact]
+        public void UnknownTeacherIdListsNothing()
+        {
+            lock (Server.list) Server.list.Clear();
+            Server.find_by_teacher("nobody@example.org");
+            Assert.Empty(Server.list);
+        }
+
+        [Fact]
+        public void JoinThenLoginSetsTheCurrentServer()
+        {
+            Server s = t.LoggedIn();
+            Assert.True(s.joined);
+            Assert.False(string.IsNullOrEmpty(s.sid));
+            Assert.Equal("Teacher", MonClient.teacher_name);
+            Assert.Contains("\"joined\":true", File.ReadAllText(clib.work("servers.dat")));
+            Assert.NotNull(t.WaitLine("cmd=join&student_name=Ann%20Lee", 1));
+        }
+
+        [Fact]
+        public void LoginBeforeJoiningFailsAndDropsTheJoin()
+        {
+            string name = MonClient.sd.name;
+            MonClient.sd.name = "Not Joined";
+            try
+            {
+                Server s = new Server("Teacher", t.Host, TeacherFixture.Room, TeacherFixture.Id, true, false);
+                s.joined = true;
+                string fail;
+                Assert.False(MonClient.open_server(s, out fail, x => { }, false));
+                Assert.Contains("not a member", fail);
+                Assert.False(s.joined);
+                Assert.NotEqual(s, MonClient.cur_server);
+            }
+            finally
+            {
+                MonClient.sd.name = name;
+            }
+        }
+
+        [Fact]
+        public void PollReachesTheDecodedState()
+        {
+            t.LoggedIn();
+            Assert.True(TeacherFixture.WaitFor(() => MonClient.state.find("blackboard") != null, 10));
+            int before = clib.atoi(MonClient.state.find("blackboard"));
+            t.Type("board Fractions today");
+            t.Type("url http://example.org/a?b=c&d=e");
+            Assert.True(TeacherFixture.WaitFor(() => clib.atoi(MonClient.state.find("blackboard")) > before, 10));
+            Assert.True(TeacherFixture.WaitFor(() => MonClient.state.find("url") == "http://example.org/a?b=c&d=e", 10));
+            Assert.False(MonClient.pneed_connect);
+        }
+
+        [Fact]
+        public void NavigationChatAndPictureReachTheTeacher()
+        {
+            Server s = t.LoggedIn();
+            MonClient.que_cmd("navigating", "http://example.org/page?q=1");
+            Assert.NotNull(t.WaitLine("cmd=navigating&session=" + s.sid + "&data=http%3a%2f%2fexample.org%2fpage%3fq%3d1", 10));
+
+            Misc.dis_send("*", "hello class");
+            Assert.NotNull(t.WaitLine("cmd=dis_send", 10));
+            Assert.True(Misc.discussion_refresh);
+            string page = new WebClient().DownloadString(Local.server_url() + "/student/discussion?session=" + s.sid);
+            Assert.Contains("hello class", page);
+
+            string file = clib.work("screen.png");
+            byte[] picture = { 137, 80, 78, 71, 1, 2, 3, 250 };
+            File.WriteAllBytes(file, picture);
+            MonClient.send_picture_start(file, "setimage");
+            string saved = t.WaitLine("saved ", 10);
+            Assert.NotNull(saved);
+            Assert.Equal(picture, File.ReadAllBytes(saved.Substring(6).Trim()));
+        }
+
+        [Fact]
+        public void PollWithoutAnswerAsksToConnect()
+        {
+            Server logged = t.LoggedIn();
+            Server dead = new Server("Gone", "127.0.0.1:1", TeacherFixture.Room, "gone@example.org", true, false);
+            dead.working_host = "127.0.0.1:1";
+            MonClient.pneed_connect = false;
+            MonClient.cur_server = dead;
+            try
+            {
+                Assert.True(TeacherFixture.WaitFor(() => MonClient.pneed_connect, 10));
+            }
+            finally
+            {
+                MonClient.cur_server = logged;
+                MonClient.pneed_connect = false;
+            }
+        }
+
+        [Fact]
+        public void PostOverPlainHttpAndTlsGetsTheBody()
+        {
+            NameValueCollection nv = new NameValueCollection();
+            nv.Add("note", "a&b c");
+            string url = "http://" + t.Host + "/cmd/lookup.cgi?cmd=connect&teacher=" + TeacherFixture.Id;
+            using (MyWebClient wc = new MyWebClient())
+            {
+                Assert.Equal("+OK cloudip=&localip=" + t.Host, wc.UploadValues(url, nv, false).Trim());
+                Assert.Equal("+OK cloudip=&localip=" + t.Host, wc.UploadValues(url, nv, true).Trim());
+                Assert.Throws<ArgumentException>(() => wc.UploadValues("http://127.0.0.1:1/x", nv, false));
+            }
+        }
+
+        [Fact]
+        public void LookupNeedsTheServerIpSetting()
+        {
+            string reply;
+            Ini.do_set(En.server_ip, "");
+            try
+            {
+                Assert.False(MonClient.eyestudy_cmd("connect&teacher=" + TeacherFixture.Id, out reply));
+            }
+            finally
+            {
+                Ini.do_set(En.server_ip, t.Host);
+            }
+            Assert.True(MonClient.eyestudy_cmd("connect&teacher=" + TeacherFixture.Id, out reply));
+            Assert.Equal(t.Host, reply.get_param("localip"));
+        }
+
+        [Fact]
+        public void SettingsServersAndTeachersSurviveSaveAndLoad()
+        {
+            Ini.do_set(En.student_name, "Ann Lee");
+            Ini.save();
+            Ini.do_set(En.student_name, "changed");
+            Ini.init(clib.work("student.ini"));
+            Assert.Equal("Ann Lee", Ini.getstring(En.student_name));
+            Assert.Equal(t.Host, Ini.getstring(En.server_ip));
+
+            lock (Server.list)
+            {
+                Server.list.Clear();
+                Server joined = new Server("Teacher", t.Host, "maths", TeacherFixture.Id, true, false);
+                joined.joined = true;
+                joined.working_host = t.Host;
+                Server.list.Add(joined);
+                Server.list.Add(new Server("Other", "10.0.0.9:4080", "art", "seen@example.org", true, false));
+            }
+            Server.save();
+            lock (Server.list) Server.list.Clear();
+            Server.load();
+            Server back = Assert.Single(Server.list);
+            Assert.Equal("maths", back.classroom);
+            Assert.True(back.joined);
+            Assert.Equal("", back.working_host);
+
+            Teacher.list.Clear();
+            Teacher.add("first@example.org");
+            Teacher.add("second@example.org");
+            Teacher.save();
+            Teacher.list.Clear();
+            Teacher.load();
+            Assert.Equal(new[] { "first@example.org", "second@example.org" }, Teacher.list.ConvertAll(x => x.username));
+        }
+    }
+
+    public class HelperTests
+    {
+        [Fact]
+        public void ReplyParametersAreDecodedOrNull()
+        {
+            string reply = "+OK session=a%20b&active=true\r\n";
+            Assert.Equal("a b", reply.get_param("session"));
+            Assert.Equal("true", reply.get_param("active"));
+            Assert.Null(reply.get_param("sess"));
+            Assert.Equal(200, clib.atoi(" 200 OK"));
+            Assert.Equal(0, clib.atoi("OK"));
+        }
+
+        [Fact]
+        public void DisplayHelpersOfMwlib()
+        {
+            Assert.Equal("1.5MB", mwlib.int_pretty(1550000));
+            Assert.Equal("2 hours ago", mwlib.ago_pretty(clib.time() - 7200));
+            Assert.Equal("just now", mwlib.ago_pretty(clib.time()));
+            Assert.Equal("package-generic.png", mwlib.choose_image("a.zip.down_tmp"));
+            Assert.True(mwlib.is_text("notes.LOG"));
+        }
+    }
+}
