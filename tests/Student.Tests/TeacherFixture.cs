@@ -52,11 +52,9 @@ namespace Student.Tests
         /// </summary>
         public string WaitLine(string text, int seconds)
         {
-            for (DateTime end = DateTime.Now.AddSeconds(seconds); DateTime.Now < end; Thread.Sleep(50))
-                lock (lines)
-                    foreach (string l in lines)
-                        if (l.Contains(text)) return l;
-            return null;
+            string found = null;
+            WaitFor(() => { lock (lines) found = lines.Find(l => l.Contains(text)); return found != null; }, seconds);
+            return found;
         }
 
         public void Type(string line)

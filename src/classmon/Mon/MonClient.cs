@@ -31,7 +31,7 @@ namespace classmon.Mon
         public static Pairs state = new Pairs();
 
         static Queue<string> user_msgs = new Queue<string>();
-        static Queue<string[]> commands = new Queue<string[]>();
+        static Queue<Action> commands = new Queue<Action>();
         static volatile bool scanning;
         static UdpRecv scanner;
         static DateTime last_poll;
@@ -63,19 +63,14 @@ namespace classmon.Mon
                 if (teacher != null)
                     Server.find_by_teacher(teacher);
 
-                string[] cmd = null;
+                Action cmd = null;
                 lock (commands)
                 {
                     if (commands.Count > 0)
                         cmd = commands.Dequeue();
                 }
                 if (cmd != null)
-                {
-                    if (cmd.Length == 3)
-                        send_picture(cmd[0], cmd[1]);
-                    else
-                        send_cmd(cmd[0], "data=" + clib.url_encode(cmd[1]));
-                }
+                    cmd();
 
                 scan();
 
@@ -196,7 +191,7 @@ namespace classmon.Mon
         public static void que_cmd(string cmd, string data)
         {
             lock (commands)
-                commands.Enqueue(new string[] { cmd, data });
+                commands.Enqueue(() => send_cmd(cmd, "data=" + clib.url_encode(data)));
         }
 
         /// <summary>
@@ -205,7 +200,7 @@ namespace classmon.Mon
         public static void send_picture_start(string file, string cmd)
         {
             lock (commands)
-                commands.Enqueue(new string[] { file, cmd, "picture" });
+                commands.Enqueue(() => send_picture(file, cmd));
         }
 
         static void send_picture(string file, string cmd)
