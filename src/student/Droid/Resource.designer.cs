@@ -1,5 +1,7 @@
 #pragma warning disable 1591
 
+[assembly: global::Android.Runtime.ResourceDesignerAttribute("Student.Droid.Resource", IsApplication=true)]
+
 namespace Student.Droid
 {
 	[System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "1.0.0.0")]
@@ -13,6 +15,8 @@ namespace Student.Droid
 
 		public static void UpdateIdValues()
 		{
+			global::LordaRel.DroidGui.Resource.Drawable.button_cross = global::Student.Droid.Resource.Drawable.button_cross;
+			global::LordaRel.DroidGui.Resource.Drawable.refresh_shadow = global::Student.Droid.Resource.Drawable.refresh_shadow;
 		}
 
 		public partial class Attribute
@@ -50,14 +54,23 @@ namespace Student.Droid
 		public partial class Drawable
 		{
 			
+			// aapt resource value: 0x7f02000d
+			public const int back = 2130837517;
+			
 			// aapt resource value: 0x7f020000
 			public const int back_white = 2130837504;
 			
 			// aapt resource value: 0x7f020001
 			public const int black_cursor = 2130837505;
 			
+			// aapt resource value: 0x7f02000e
+			public const int button_cross = 2130837518;
+			
 			// aapt resource value: 0x7f020002
 			public const int close = 2130837506;
+			
+			// aapt resource value: 0x7f02000f
+			public const int favourites = 2130837519;
 			
 			// aapt resource value: 0x7f020003
 			public const int fwd_white = 2130837507;
@@ -79,6 +92,12 @@ namespace Student.Droid
 			
 			// aapt resource value: 0x7f020009
 			public const int refresh = 2130837513;
+			
+			// aapt resource value: 0x7f020010
+			public const int refresh_shadow = 2130837520;
+			
+			// aapt resource value: 0x7f020011
+			public const int refreshButton = 2130837521;
 			
 			// aapt resource value: 0x7f02000a
 			public const int Splash = 2130837514;
@@ -108,14 +127,44 @@ namespace Student.Droid
 			// aapt resource value: 0x7f070001
 			public const int MultiButtons2 = 2131165185;
 			
+			// aapt resource value: 0x7f07001b
+			public const int Name = 2131165211;
+			
+			// aapt resource value: 0x7f07001c
+			public const int Path = 2131165212;
+			
 			// aapt resource value: 0x7f07000e
 			public const int addButton = 2131165198;
+			
+			// aapt resource value: 0x7f07001d
+			public const int button1 = 2131165213;
+			
+			// aapt resource value: 0x7f07001e
+			public const int button2 = 2131165214;
 			
 			// aapt resource value: 0x7f070008
 			public const int byTeacherButton = 2131165192;
 			
 			// aapt resource value: 0x7f070009
 			public const int cancelButton = 2131165193;
+			
+			// aapt resource value: 0x7f07001f
+			public const int classroom = 2131165215;
+			
+			// aapt resource value: 0x7f070020
+			public const int connectByTeacherButton = 2131165216;
+			
+			// aapt resource value: 0x7f070021
+			public const int connectCancelButton = 2131165217;
+			
+			// aapt resource value: 0x7f070022
+			public const int connectRowsListViewP = 2131165218;
+			
+			// aapt resource value: 0x7f070023
+			public const int connectScanningLabel = 2131165219;
+			
+			// aapt resource value: 0x7f070024
+			public const int connectTeachersInfoLabel = 2131165220;
 			
 			// aapt resource value: 0x7f070019
 			public const int detailLabel = 2131165209;
@@ -129,6 +178,9 @@ namespace Student.Droid
 			// aapt resource value: 0x7f070013
 			public const int editInvisibleFocusHolder = 2131165203;
 			
+			// aapt resource value: 0x7f070025
+			public const int editText1 = 2131165221;
+			
 			// aapt resource value: 0x7f07000f
 			public const int existingTeachersLabel = 2131165199;
 			
@@ -138,11 +190,20 @@ namespace Student.Droid
 			// aapt resource value: 0x7f070002
 			public const int joinOtherButton = 2131165186;
 			
+			// aapt resource value: 0x7f070026
+			public const int joined = 2131165222;
+			
 			// aapt resource value: 0x7f070004
 			public const int list = 2131165188;
 			
 			// aapt resource value: 0x7f07000a
 			public const int listL = 2131165194;
+			
+			// aapt resource value: 0x7f070027
+			public const int listView = 2131165223;
+			
+			// aapt resource value: 0x7f070028
+			public const int lsv = 2131165224;
 			
 			// aapt resource value: 0x7f070018
 			public const int mainLabel = 2131165208;
@@ -180,8 +241,20 @@ namespace Student.Droid
 			// aapt resource value: 0x7f070000
 			public const int selectClassLabel = 2131165184;
 			
+			// aapt resource value: 0x7f070029
+			public const int status = 2131165225;
+			
+			// aapt resource value: 0x7f07002a
+			public const int teachername = 2131165226;
+			
 			// aapt resource value: 0x7f070006
 			public const int teachersInfoLabel = 2131165190;
+			
+			// aapt resource value: 0x7f07002b
+			public const int textView1 = 2131165227;
+			
+			// aapt resource value: 0x7f07002c
+			public const int textView2 = 2131165228;
 			
 			static Id()
 			{
@@ -196,11 +269,20 @@ namespace Student.Droid
 		public partial class Layout
 		{
 			
+			// aapt resource value: 0x7f03000f
+			public const int card1 = 2130903055;
+			
 			// aapt resource value: 0x7f030000
 			public const int Choose = 2130903040;
 			
+			// aapt resource value: 0x7f03000e
+			public const int ChooseRow = 2130903054;
+			
 			// aapt resource value: 0x7f030001
 			public const int Connect = 2130903041;
+			
+			// aapt resource value: 0x7f030010
+			public const int connect_screen = 2130903056;
 			
 			// aapt resource value: 0x7f030002
 			public const int ConnectTeacher = 2130903042;
@@ -232,11 +314,23 @@ namespace Student.Droid
 			// aapt resource value: 0x7f03000b
 			public const int Other = 2130903051;
 			
+			// aapt resource value: 0x7f030011
+			public const int row = 2130903057;
+			
 			// aapt resource value: 0x7f03000c
 			public const int server_list_item = 2130903052;
 			
+			// aapt resource value: 0x7f030012
+			public const int teach_connect = 2130903058;
+			
 			// aapt resource value: 0x7f03000d
 			public const int teacher_item = 2130903053;
+			
+			// aapt resource value: 0x7f030013
+			public const int teachers_row_layout = 2130903059;
+			
+			// aapt resource value: 0x7f030014
+			public const int username = 2130903060;
 			
 			static Layout()
 			{
