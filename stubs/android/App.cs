@@ -60,6 +60,7 @@ namespace Android.App
         internal int state;
         internal Activity caller;
         internal int request_code = -1;
+        internal bool finishing;
         internal Result result = Result.Canceled;
         internal Intent result_data;
         internal View content;

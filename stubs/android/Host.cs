@@ -30,7 +30,6 @@ namespace AndroidHost
         static long seq;
         static Thread main;
         static TextWriter ui;
-        static Assembly app;
         static Dictionary<string, string> strings;
         static List<Activity> stack = new List<Activity>();
         static List<AlertDialog> dialogs = new List<AlertDialog>();
@@ -42,7 +41,7 @@ namespace AndroidHost
         static int Main(string[] args)
         {
             string file = Path.GetFullPath(args.Length > 0 ? args[0] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "student.dll"));
-            app = Assembly.LoadFrom(file);
+            Assembly app = Assembly.LoadFrom(file);
             app_dir = Path.GetDirectoryName(file);
             XElement manifest = XDocument.Load(Path.Combine(app_dir, "AndroidManifest.xml")).Root;
             package_name = (string)manifest.Attribute("package");
@@ -139,11 +138,15 @@ namespace AndroidHost
 
         #region resources
 
+        /// <summary>The Resource class that the app's assembly names as its own.</summary>
         internal static Type resource_class()
         {
-            if (app == null) return null;
-            var d = (Android.Runtime.ResourceDesignerAttribute)app.GetCustomAttributes(typeof(Android.Runtime.ResourceDesignerAttribute), false).FirstOrDefault();
-            return d == null ? null : app.GetType(d.FullName);
+            foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                var d = (Android.Runtime.ResourceDesignerAttribute)a.GetCustomAttributes(typeof(Android.Runtime.ResourceDesignerAttribute), false).FirstOrDefault();
+                if (d != null && d.IsApplication) return a.GetType(d.FullName);
+            }
+            return null;
         }
 
         static FieldInfo[] fields(string kind)
@@ -222,9 +225,10 @@ namespace AndroidHost
             return (ActivityAttribute)t.GetCustomAttributes(typeof(ActivityAttribute), false).FirstOrDefault();
         }
 
+        /// <summary>The activity in front; one that is finishing no longer counts.</summary>
         internal static Activity top()
         {
-            return stack.LastOrDefault();
+            return stack.LastOrDefault(a => !a.finishing);
         }
 
         internal static Activity create(Intent intent, Activity caller, TabHost tab)
@@ -265,10 +269,11 @@ namespace AndroidHost
 
         internal static void finish(Activity a)
         {
+            if (!stack.Contains(a) || a.finishing) return;
+            bool was_top = a == top();
+            a.finishing = true;
             post(() =>
             {
-                if (!stack.Contains(a)) return;
-                bool was_top = a == top();
                 a.move_to(2);
                 stack.Remove(a);
                 dialogs.RemoveAll(d => d.owner == a);
@@ -350,84 +355,91 @@ namespace AndroidHost
             }
         }
 
+        /// <summary>
+        /// Runs a typed line. A line that names nothing on the screen is answered with an error;
+        /// what the app does then runs as any of its callbacks, and its exceptions end it.
+        /// </summary>
         static void command(string line)
         {
             string[] w = line.Trim().Split(new[] { ' ' }, 3);
             string arg = line.Trim().Length > w[0].Length ? line.Trim().Substring(w[0].Length + 1) : "";
             Activity a = top();
+            Action act;
             try
             {
-                switch (w[0])
-                {
-                    case "show":
-                        show(a);
-                        break;
-                    case "tap":
-                        tap(view(a, w[1]));
-                        break;
-                    case "type":
-                        ((TextView)view(a, w[1])).Text = w.Length > 2 ? w[2] : "";
-                        break;
-                    case "enter":
-                        ((TextView)view(a, w[1])).perform_editor_action();
-                        break;
-                    case "row":
-                        ((ListView)view(a, w[1])).perform_item_click(int.Parse(w[2]));
-                        break;
-                    case "dialog":
-                        press(arg);
-                        break;
-                    case "menu":
-                        menu(a, arg);
-                        break;
-                    case "tab":
-                        tap(a.FindViewById<TabHost>(Android.Resource.Id.TabHost).TabWidget.GetChildAt(int.Parse(w[1])));
-                        break;
-                    case "back":
-                        back(a);
-                        break;
-                    case "camera":
-                        File.Copy(arg, pending.Item3, true);
-                        answer(Result.Ok);
-                        break;
-                    case "quit":
-                        quit();
-                        break;
-                    case "":
-                        break;
-                    default:
-                        say("error: unknown line: " + line);
-                        break;
-                }
+                act = action(a, w, arg);
             }
             catch (Exception e) when (e is IndexOutOfRangeException || e is ArgumentException || e is FormatException
-                || e is InvalidCastException || e is NullReferenceException || e is IOException)
+                || e is InvalidCastException || e is NullReferenceException || e is InvalidOperationException || e is IOException)
             {
                 say("error: " + line + ": " + e.Message);
+                return;
             }
+            act();
         }
 
-        static void back(Activity a)
+        static Action action(Activity a, string[] w, string arg)
         {
-            if (dialogs.Count > 0) dialogs.RemoveAt(dialogs.Count - 1);
-            else if (pending != null) answer(Result.Canceled);
-            else a.Finish();
+            switch (w[0])
+            {
+                case "show":
+                    return () => show(a);
+                case "tap":
+                    return tap(view(a, w[1]));
+                case "type":
+                    var field = (EditText)view(a, w[1]);
+                    return () => field.Text = w.Length > 2 ? w[2] : "";
+                case "enter":
+                    return ((EditText)view(a, w[1])).perform_editor_action;
+                case "row":
+                    var list = (ListView)view(a, w[1]);
+                    int row = int.Parse(w[2]);
+                    if (row < 0 || row >= list.Adapter.Count) throw new ArgumentException("no such row");
+                    return () => list.perform_item_click(row);
+                case "dialog":
+                    return press(arg);
+                case "menu":
+                    return menu(a, arg);
+                case "tab":
+                    return tap(a.FindViewById<TabHost>(Android.Resource.Id.TabHost).TabWidget.GetChildAt(int.Parse(w[1])));
+                case "back":
+                    return back(a);
+                case "camera":
+                    if (pending == null || pending.Item3 == null) throw new InvalidOperationException("the camera is not waiting");
+                    File.Copy(arg, pending.Item3, true);
+                    return () => answer(Result.Ok);
+                case "quit":
+                    return quit;
+                case "":
+                    return () => { };
+            }
+            throw new ArgumentException("unknown line");
+        }
+
+        static Action back(Activity a)
+        {
+            if (dialogs.Count > 0) return () => dialogs.RemoveAt(dialogs.Count - 1);
+            if (pending != null) return () => answer(Result.Canceled);
+            return a.Finish;
         }
 
         /// <summary>A tap goes to the view, or to the nearest view around it that takes taps.</summary>
-        static void tap(View v)
+        static Action tap(View v)
         {
             while (v != null && !v.clickable) v = v.parent;
             if (v == null) throw new ArgumentException("nothing to tap there");
-            v.perform_click();
+            return v.perform_click;
         }
 
-        static void press(string text)
+        static Action press(string text)
         {
             AlertDialog d = dialogs.Last(x => x.buttons.Any(b => b.Item1 == text));
             var button = d.buttons.First(b => b.Item1 == text);
-            dialogs.Remove(d);
-            if (button.Item3 != null) button.Item3(d, new DialogClickEventArgs { Which = button.Item2 });
+            return () =>
+            {
+                dialogs.Remove(d);
+                if (button.Item3 != null) button.Item3(d, new DialogClickEventArgs { Which = button.Item2 });
+            };
         }
 
         internal class Menu : IMenu
@@ -464,13 +476,16 @@ namespace AndroidHost
         }
 
         /// <summary>The item goes to the tab in front first, as Android does, then to the activity.</summary>
-        static void menu(Activity a, string title)
+        static Action menu(Activity a, string title)
         {
             IMenuItem item = menu_of(a).items.First(i => i.title == title);
             TabHost t = a.FindViewById<TabHost>(Android.Resource.Id.TabHost);
             Activity tab = t == null ? null : t.current_activity;
-            if (tab == null || !tab.OnMenuItemSelected(0, item))
-                a.OnMenuItemSelected(0, item);
+            return () =>
+            {
+                if (tab == null || !tab.OnMenuItemSelected(0, item))
+                    a.OnMenuItemSelected(0, item);
+            };
         }
 
         /// <summary>The views that show something, in screen order, as the user numbers them.</summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using classmon.Mon;
 using FenneRo;
@@ -48,13 +49,24 @@ namespace Student.Tests
         }
 
         /// <summary>
-        /// A line that the teacher printed, containing text, waited for up to seconds.
+        /// A line that the teacher printed, containing text, waited for up to seconds; from
+        /// leaves out the lines printed before Mark() gave it.
         /// </summary>
-        public string WaitLine(string text, int seconds)
+        public string WaitLine(string text, int seconds, int from = 0)
         {
             string found = null;
-            WaitFor(() => { lock (lines) found = lines.Find(l => l.Contains(text)); return found != null; }, seconds);
+            WaitFor(() => { lock (lines) found = lines.Skip(from).FirstOrDefault(l => l.Contains(text)); return found != null; }, seconds);
             return found;
+        }
+
+        public int Mark()
+        {
+            lock (lines) return lines.Count;
+        }
+
+        public List<string> Lines(int from)
+        {
+            lock (lines) return lines.Skip(from).ToList();
         }
 
         public void Type(string line)

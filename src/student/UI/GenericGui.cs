@@ -36,10 +36,9 @@ namespace student.UI
         public event EventHandler<EventArgs<string>> OnBrowserChanged;
 
         /// <summary>
-        /// The poll keys the tick reads; the first ones belong to page_tabs, in the same order
-        /// ("chat" is the Teacher tab).
+        /// The poll keys of page_tabs, in the same order ("chat" is the Teacher tab).
         /// </summary>
-        static readonly string[] poll_keys = { "blackboard", "lesson", "discussion", "chat", "shot", "url" };
+        static readonly string[] poll_keys = { "blackboard", "lesson", "discussion", "chat" };
         static readonly MonUrl[] page_tabs = { MonUrl.BlackBoard, MonUrl.LessonModule, MonUrl.Discussion, MonUrl.Teacher };
 
         IPHASE phase = IPHASE.START;
@@ -266,18 +265,12 @@ namespace student.UI
         }
 
         /// <summary>
-        /// A new login: the poll values seen so far belong to the last server, so the next ones
-        /// set the baseline again.
+        /// A new login: each tab loads its page, the app in front is reported to the new session,
+        /// and a face picture taken at start-up goes to the teacher.
         /// </summary>
         void logged_in()
         {
-            last_seen.Clear();
             last_active = null;
-            lock (MonClient.state)
-            {
-                foreach (string key in poll_keys)
-                    MonClient.state.Remove(key);
-            }
             foreach (MonUrl tab in page_tabs)
                 tab_event(tab, "force");
             if (face_pending && File.Exists(face_file()))
