@@ -142,7 +142,8 @@ namespace Android.Graphics
             {
                 var ms = new MemoryStream();
                 stream.CopyTo(ms);
-                return new Bitmap(new SD.Bitmap(ms));
+                var bmp = new SD.Bitmap(ms);
+                return bmp.Width > 0 ? new Bitmap(bmp) : null;
             }
             catch (Exception)
             {

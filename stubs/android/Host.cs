@@ -506,7 +506,10 @@ namespace AndroidHost
 
         static View view(Activity a, string number)
         {
-            return shown(a.content)[int.Parse(number) - 1];
+            List<View> views = shown(a.content);
+            int n = int.Parse(number);
+            if (n < 1 || n > views.Count) throw new ArgumentException("no view " + n + " on the screen");
+            return views[n - 1];
         }
 
         static void show(Activity a)

@@ -38,13 +38,29 @@ namespace Student.Tests
                     bmp.Save(photo);
                 app.Type("camera " + photo);
 
-                app.WaitScreen("row 0: home   Teacher");
-                app.Type("row " + app.Number("#connectRowsListViewP") + " 0");
+                app.Type("row " + app.RowOf(teacher.Host));
                 app.WaitScreen("page: Blackboard");
                 Assert.NotNull(teacher.WaitLine("face-Cy_Doe.jpg", 20));
                 // The face was made to fit 200 pixels and turned: 40x30 becomes 150x200.
                 using (var face = new Bitmap(Path.Combine(teacher.Dir, "face-Cy_Doe.jpg")))
                     Assert.Equal(new Size(150, 200), face.Size);
+            }
+        }
+
+        [Fact]
+        public void WithoutAPictureTheStartUpGoesOnToTheClasses()
+        {
+            using (var app = new HostApp(null))
+            {
+                app.WaitScreen("EditNameScreen");
+                app.Type("type " + app.Number("#editText1") + " Hal Jo");
+                app.Tap("\"Save\"");
+                Assert.True(app.WaitPrinted("[Photo Library]"));
+                app.Type("dialog Photo Library");
+                Assert.True(app.WaitPrinted("camera: waiting"));
+                app.Type("back");
+                app.WaitScreen("ConnectScreen");
+                Assert.False(File.Exists(Path.Combine(app.Home, "face_send.jpg")));
             }
         }
 
@@ -110,8 +126,7 @@ namespace Student.Tests
         {
             if (App != null) return App;
             App = new HostApp("Fay Hu");
-            App.WaitScreen("row 0: home   Teacher");
-            App.Type("row " + App.Number("#connectRowsListViewP") + " 0");
+            App.Type("row " + App.RowOf("127.0.0.1:" + TeacherFixture.Port));
             App.WaitScreen("page: Blackboard");
             return App;
         }
@@ -222,8 +237,7 @@ namespace Student.Tests
             int mark = teacher.Mark();
             app.WaitScreen("AppActivity");
             app.Type("menu Class");
-            app.WaitScreen("| joined |");
-            app.Type("row " + app.Number("#listView") + " 0");
+            app.Type("row " + app.RowOf("joined | Teacher: Teacher (" + TeacherFixture.Id + ")"));
             app.WaitScreen("AppActivity");
             Assert.NotNull(teacher.WaitLine("cmd=login&student_name=Fay%20Hu", 20, mark));
         }

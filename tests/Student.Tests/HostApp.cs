@@ -79,6 +79,19 @@ namespace Student.Tests
             return m.Groups[1].Value;
         }
 
+        /// <summary>"N R": list N and its row R, the first row that holds text.</summary>
+        public string RowOf(string text)
+        {
+            string list = null;
+            foreach (string line in WaitScreen(text).Split('\n'))
+            {
+                Match m = Regex.Match(line, "^(\\d+) |^   row (\\d+): .*" + Regex.Escape(text));
+                if (m.Groups[1].Success) list = m.Groups[1].Value;
+                else if (m.Success) return list + " " + m.Groups[2].Value;
+            }
+            return null;
+        }
+
         public void Tap(string text)
         {
             Type("tap " + Number(text));
