@@ -91,7 +91,7 @@ namespace Student.Tests
         {
             using (var app = new HostApp("Eve Gil", "System.Exception: left behind"))
             {
-                Assert.True(app.WaitPrinted("dialog: EyeStudy Crashed?"));
+                Assert.True(app.WaitPrinted("Crashed? | Please report this"));
                 app.Type("dialog OK");
                 Assert.True(app.WaitPrinted("mail: cancelled"));
                 Assert.Contains("mail: to crash-support@", app.Printed());
