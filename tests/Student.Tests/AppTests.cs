@@ -19,6 +19,19 @@ namespace Student.Tests
             this.teacher = teacher;
         }
 
+        /// <summary>
+        /// Saves the name on the name screen and answers where the face photo comes from; the
+        /// camera then waits for its picture.
+        /// </summary>
+        static void NameThenPhotoFrom(HostApp app, string name, string source)
+        {
+            app.TypeInto("#editText1", name);
+            app.Tap("\"Save\"");
+            Assert.True(app.WaitPrinted("[" + source + "]"));
+            app.Type("dialog " + source);
+            Assert.True(app.WaitPrinted("camera: waiting"));
+        }
+
         [Fact]
         public void StartUpTakesNameAndFaceThenJoinsFromTheConnectScreen()
         {
@@ -28,11 +41,7 @@ namespace Student.Tests
                 app.Tap("\"Save\"");
                 Assert.True(app.WaitPrinted("dialog: Please enter name first"));
                 app.Type("dialog OK");
-                app.Type("type " + app.Number("#editText1") + " Cy Doe");
-                app.Tap("\"Save\"");
-                Assert.True(app.WaitPrinted("[Camera]"));
-                app.Type("dialog Camera");
-                Assert.True(app.WaitPrinted("camera: waiting"));
+                NameThenPhotoFrom(app, "Cy Doe", "Camera");
                 string photo = Path.Combine(app.Home, "photo.png");
                 using (var bmp = new Bitmap(40, 30))
                     bmp.Save(photo);
@@ -53,11 +62,7 @@ namespace Student.Tests
             using (var app = new HostApp(null))
             {
                 app.WaitScreen("EditNameScreen");
-                app.Type("type " + app.Number("#editText1") + " Hal Jo");
-                app.Tap("\"Save\"");
-                Assert.True(app.WaitPrinted("[Photo Library]"));
-                app.Type("dialog Photo Library");
-                Assert.True(app.WaitPrinted("camera: waiting"));
+                NameThenPhotoFrom(app, "Hal Jo", "Photo Library");
                 app.Type("back");
                 app.WaitScreen("ConnectScreen");
                 Assert.False(File.Exists(Path.Combine(app.Home, "face_send.jpg")));
@@ -73,7 +78,7 @@ namespace Student.Tests
                 app.WaitScreen("ConnectScreen");
                 app.Tap("Search by Teacher ID");
                 app.WaitScreen("ConnectTeacherScreen");
-                app.Type("type " + app.Number("#editText1") + " " + TeacherFixture.Id);
+                app.TypeInto("#editText1", TeacherFixture.Id);
                 app.Tap("\"Add\"");
                 app.WaitScreen("Also searching online for classes by: " + TeacherFixture.Id);
                 Assert.Contains(TeacherFixture.Id, File.ReadAllText(Path.Combine(app.Home, "teachers.dat")));
@@ -175,7 +180,7 @@ namespace Student.Tests
             app.WaitScreen("page: Discussion");
             int mark = teacher.Mark();
             app.Tap("\"Post\"");
-            app.Type("type " + app.Number("EditText") + " hello class");
+            app.TypeInto("EditText", "hello class");
             app.Tap("\"Post\"");
             app.WaitScreen("Fay Hu: hello class");
             Assert.Single(teacher.Lines(mark), l => l.Contains("cmd=dis_send"));
@@ -183,7 +188,7 @@ namespace Student.Tests
 
             app.Type("tab 4");
             app.WaitScreen("page: Teacher");
-            app.Type("type " + app.Number("EditText") + " a question");
+            app.TypeInto("EditText", "a question");
             app.Tap("\"Post\"");
             Assert.NotNull(teacher.WaitLine("to=Teacher&msg=a+question", 20, mark));
         }

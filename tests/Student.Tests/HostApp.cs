@@ -97,6 +97,12 @@ namespace Student.Tests
             Type("tap " + Number(text));
         }
 
+        /// <summary>Types into the field whose line holds field.</summary>
+        public void TypeInto(string field, string text)
+        {
+            Type("type " + Number(field) + " " + text);
+        }
+
         public bool WaitPrinted(string text, int seconds = 20)
         {
             return TeacherFixture.WaitFor(() => { lock (lines) return lines.Any(l => l.Contains(text)); }, seconds);
