@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using classmon.Mon;
@@ -113,8 +114,9 @@ namespace Student.Tests
             foreach (string id in new[] { "", "added@example.org" })
             {
                 form.BeginInvoke((Action)(() => Find<Button>(form, "b_add").PerformClick()));
+                // The dialog of the last round stays in OpenForms, hidden, for a while.
                 Form add = null;
-                Assert.True(TeacherFixture.WaitFor(() => (add = (Form)form.Invoke((Func<Form>)(() => Application.OpenForms["AddTeacher"]))) != null, 10));
+                Assert.True(TeacherFixture.WaitFor(() => (add = (Form)form.Invoke((Func<Form>)(() => Application.OpenForms.OfType<AddTeacher>().FirstOrDefault(f => f.Visible)))) != null, 10));
                 add.Invoke((Action)(() =>
                 {
                     Find<TextBox>(add, "t_id").Text = id;
