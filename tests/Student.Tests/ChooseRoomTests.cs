@@ -111,18 +111,22 @@ namespace Student.Tests
             lock (Server.list) Assert.DoesNotContain(other, Server.list);
 
             int before = Teacher.list.Count;
+            Form add = null;
             foreach (string id in new[] { "", "added@example.org" })
             {
-                form.BeginInvoke((Action)(() => Find<Button>(form, "b_add").PerformClick()));
-                // The dialog of the last round stays in OpenForms, hidden, for a while.
-                Form add = null;
-                Assert.True(TeacherFixture.WaitFor(() => (add = (Form)form.Invoke((Func<Form>)(() => Application.OpenForms.OfType<AddTeacher>().FirstOrDefault(f => f.Visible)))) != null, 10));
+                IAsyncResult click = form.BeginInvoke((Action)(() => Find<Button>(form, "b_add").PerformClick()));
+                // The dialog of the last round stays in OpenForms for a while, and may still say
+                // it is visible.
+                Form last = add;
+                Assert.True(TeacherFixture.WaitFor(() => (add = (Form)form.Invoke((Func<Form>)(() => Application.OpenForms.OfType<AddTeacher>().FirstOrDefault(f => f != last && f.Visible)))) != null, 10));
                 add.Invoke((Action)(() =>
                 {
                     Find<TextBox>(add, "t_id").Text = id;
                     Find<Button>(add, "b_add").PerformClick();
                 }));
-                Assert.True(TeacherFixture.WaitFor(() => add.IsDisposed || !add.Visible, 10));
+                // The click ends when ShowDialog returns. Closing the form before that would be
+                // handled in the dialog's own message loop, and the form's loop would never end.
+                Assert.True(click.AsyncWaitHandle.WaitOne(10000));
             }
             Assert.Equal(before + 1, Teacher.list.Count);
             Assert.Equal("added@example.org", Teacher.list[before].username);
