@@ -108,9 +108,10 @@ namespace Student.Tests
             MonClient.que_cmd("navigating", "http://example.org/page?q=1");
             Assert.NotNull(t.WaitLine("cmd=navigating&session=" + s.sid + "&data=http%3a%2f%2fexample.org%2fpage%3fq%3d1", 10));
 
+            Misc.discussion_refresh = false;
             Misc.dis_send("*", "hello class");
             Assert.NotNull(t.WaitLine("cmd=dis_send", 10));
-            Assert.True(Misc.discussion_refresh);
+            Assert.True(TeacherFixture.WaitFor(() => Misc.discussion_refresh, 10));
             string page = new WebClient().DownloadString(Local.server_url() + "/student/discussion?session=" + s.sid);
             Assert.Contains("hello class", page);
 
