@@ -72,11 +72,16 @@ namespace Android.Webkit
         {
         }
 
+        /// <summary>
+        /// As on Android, data that is not base64 is the body of a data: URL: %xx escapes are
+        /// decoded, and a '#' starts the URL's fragment, which is not part of the page.
+        /// </summary>
         public void LoadData(string data, string mimeType, string encoding)
         {
             int n = ++loads;
-            string u = "data:" + mimeType + "," + Uri.EscapeDataString(data);
-            Host.post(() => shown(n, u, data), 0);
+            string html = Uri.UnescapeDataString(data.Split('#')[0]);
+            string u = "data:" + mimeType + "," + Uri.EscapeDataString(html);
+            Host.post(() => shown(n, u, html), 0);
         }
 
         public void LoadUrl(string url)

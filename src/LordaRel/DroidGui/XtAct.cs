@@ -100,7 +100,9 @@ namespace LordaRel.DroidGui
 			// This runs after wrapping, so the wrapper's own head also gets the viewport tag.
 			txt = Regex.Replace(txt, "<head>", "<head><meta name='viewport' content='width=device-width, initial-scale=1.0' />");
 			txt = Regex.Replace(txt, "<h1>", "<h1 style='font-family: Arial; font-size:24px;' />");
-			vw.LoadData(txt, "text/html", null);
+			// The data is a data: URL's body, so it goes %-escaped: a bare '#' (the wrapper's colours)
+			// would end the page there.
+			vw.LoadData(Uri.EscapeDataString(txt), "text/html", null);
 		}
 
 		/// <summary>
@@ -119,7 +121,7 @@ namespace LordaRel.DroidGui
 
 			txt = Regex.Replace(txt, "<head>", "<head><meta name='viewport' content='width=device-width, initial-scale=1, minimum-scale=1, maximum-scale=1, user-scalable=0' />");
 			txt = Regex.Replace(txt, "<h1>", "<h1 style='font-family: Arial; font-size:24px;' />");
-			vw.LoadData(txt, "text/html", null);
+			vw.LoadData(Uri.EscapeDataString(txt), "text/html", null);
 		}
 	}
 

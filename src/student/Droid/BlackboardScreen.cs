@@ -28,6 +28,7 @@ namespace Student.Droid
 		PlatformGui gc;
 
 		Android.Webkit.WebView browser;
+		System.EventHandler<EventArgs<string>> changed;
 
 
 		public override bool OnMenuItemSelected(int featureId, IMenuItem item)
@@ -42,10 +43,17 @@ namespace Student.Droid
 			app = Application as App;
 			gc = GenericGui.Instance as PlatformGui;
 
-			// The handler is added on every OnCreate and never removed, so the GUI singleton keeps
-			// this activity reachable.
-			gc . OnBlackboardChanged += (o, e) => { update_ui(e.Value); };
+			// The handler is added on every OnCreate and removed in OnDestroy, so the GUI singleton
+			// does not keep this activity reachable.
+			changed = (o, e) => { update_ui(e.Value); };
+			gc . OnBlackboardChanged += changed;
 
+		}
+
+		protected override void OnDestroy()
+		{
+			gc . OnBlackboardChanged -= changed;
+			base.OnDestroy();
 		}
 		
 		protected override void OnStart()

@@ -26,6 +26,7 @@ namespace Student.Droid
 		OmniboxControl omnibox;
 
 		string browser_url;
+		System.EventHandler<EventArgs<string>> changed;
 
 		public Button refresh;
 		public Button back_btn;
@@ -47,11 +48,12 @@ namespace Student.Droid
 			gc = GenericGui.Instance as PlatformGui;
 
 			// A pushed URL replaces any address the student typed and loads at once.
-			gc . OnBrowserChanged += (o, e) =>
+			changed = (o, e) =>
 			{
 				browser_url = e.Value;
 				update_ui("load_url");
 			};
+			gc . OnBrowserChanged += changed;
 
 
 			omnibox = new OmniboxControl (this);
@@ -62,6 +64,12 @@ namespace Student.Droid
 			};
 
 
+		}
+		
+		protected override void OnDestroy()
+		{
+			gc . OnBrowserChanged -= changed;
+			base.OnDestroy();
 		}
 		
 		protected override void OnStart()

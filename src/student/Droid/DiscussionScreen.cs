@@ -70,17 +70,24 @@ namespace Student.Droid
             return (this.gc.app_activity() as Activity).OnMenuItemSelected(featureId, item);
         }
         static EventHandler bp;
+        EventHandler<LordaRel.MWLib.EventArgs<string>> changed;
         protected override void OnCreate(Bundle bundle)
         {
             base.OnCreate(bundle);
             this.app = this.Application as App;
             this.gc = student.UI.GenericGui.Instance as PlatformGui;
 			// Each change to the discussion passes its value straight to update_ui as the type.
-			gc.OnDiscussionChanged += (object o, LordaRel.MWLib.EventArgs<string> e) => { 
+			changed = (object o, LordaRel.MWLib.EventArgs<string> e) => { 
 				update_ui(e.Value); 
 			};
+			gc.OnDiscussionChanged += changed;
 
             chat=new ChatControl(this);
+        }
+        protected override void OnDestroy()
+        {
+            gc.OnDiscussionChanged -= changed;
+            base.OnDestroy();
         }
         protected override void OnStart()
         {
@@ -117,6 +124,8 @@ namespace Student.Droid
 			// "first" and "force" blank the page and then load the URL. "reset" blanks the page
 			// and loads nothing. "reload" loads the URL. With no server, a message is shown and
 			// nothing is loaded.
+			// A discussion change can arrive before OnStart has created the browser.
+			if (browser == null) return;
 			if (type == "first") type = "force";
 			if (MonClient.cur_server == null)
 			{

@@ -51,6 +51,7 @@ namespace Student.Droid
 		App app;
 		PlatformGui gc;
 		WebView browser;
+		EventHandler<LordaRel.MWLib.EventArgs<string>> changed;
 
         public StudyScreen() : base() 
 		{ 
@@ -66,9 +67,15 @@ namespace Student.Droid
             this.app = this.Application as App;
 			this.gc =  student.UI.GenericGui.Instance as PlatformGui;
 			// Each lesson change passes its value straight to update_ui as the type.
-			gc.OnLearningChanged += (object o, LordaRel.MWLib.EventArgs<string> e) => { 
+			changed = (object o, LordaRel.MWLib.EventArgs<string> e) => { 
 				update_ui(e.Value); 
 			};
+			gc.OnLearningChanged += changed;
+		}
+		protected override void OnDestroy()
+		{
+			gc.OnLearningChanged -= changed;
+			base.OnDestroy();
 		}
         protected override void OnStart()
         {

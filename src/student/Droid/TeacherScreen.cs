@@ -24,6 +24,7 @@ namespace Student.Droid
 		WebView browser;
 		PlatformGui gc; // generic context
 		LordaRel.DroidGui.ChatControl chat;
+		EventHandler<EventArgs<string>> changed;
 		#region OVERRIDES
 
 		/// <summary>
@@ -40,9 +41,16 @@ namespace Student.Droid
 			base.OnCreate (bundle);
 			app = base.Application as App;
 			this.gc = GenericGui.Instance as PlatformGui;
-			this.gc.OnTeacherChanged += (object o, EventArgs<string> e) => {
+			this.changed = (object o, EventArgs<string> e) => {
 				update_ui (e.Value);};
+			this.gc.OnTeacherChanged += changed;
 			this.chat = new LordaRel.DroidGui.ChatControl (this);
+		}
+
+		protected override void OnDestroy ()
+		{
+			this.gc.OnTeacherChanged -= changed;
+			base.OnDestroy ();
 		}
 
 		protected override void OnStart ()
@@ -89,6 +97,9 @@ namespace Student.Droid
 		/// </summary>
 		void update_ui (string type)
 		{
+			// A teacher change can arrive before OnStart has created the browser.
+			if (browser == null)
+				return;
 			if (type == "first")
 				type = "force";
 			if (classmon.Mon.MonClient.cur_server == null) {
