@@ -17,7 +17,7 @@ namespace FenneRo
         {
             bool timedout = false;
             Uri uri;
-            int content_length = 0;
+            int content_length = -1;
             clib.imsg("web_get: {0}", url);
             try
             {
@@ -56,12 +56,14 @@ namespace FenneRo
             link.netprintf("\r\n", uri.PathAndQuery);
             if (!link.readline(out rline, "get_web_cmd", timeout * 1000, out timedout, out err))
             {
+                link.close();
                 reason = "-ERR " + err;
                 return null;
             }
             string[] words = rline.string_words();
             if (words.Count() < 2)
             {
+                link.close();
                 reason = "-ERR NO HTTP RESPONSE";
                 return null;
             }
@@ -70,6 +72,7 @@ namespace FenneRo
             // becomes the reason.
             if (response >= 300 || response < 0)
             {
+                link.close();
                 reason = "-ERR " + rline;
                 return null;
             }
@@ -92,8 +95,8 @@ namespace FenneRo
                     header.Append(rline);
                     if (rline.StartsWith("Content-Length: "))
                     {
-                        // The prefix is 16 characters long and matched case-sensitively, so any
-                        // other capitalisation leaves content_length at 0.
+                        // The prefix is 16 characters long and matched case-sensitively, so with
+                        // any other capitalisation the body is read as if it had no length.
                         content_length = clib.atoi(rline.Substring(16));
                     }
                 }
@@ -115,8 +118,13 @@ namespace FenneRo
                 {
                     clib.imsg("End of header clen={0} ", content_length);
 
-                    // Without a Content-Length header the body stays empty; otherwise exactly that
-                    // many are read in one call and the loop ends.
+                    // Without a Content-Length header the body is read line by line to the end of
+                    // the connection; otherwise exactly that many are read in one call and the loop
+                    // ends.
+                    if (content_length < 0)
+                    {
+                        continue;
+                    }
                     if (content_length == 0)
                     {
                         break;
@@ -128,6 +136,7 @@ namespace FenneRo
                         
                 
             }
+            link.close();
             // Only a timeout turns a partial read into an error; a failed readline inside the loop
             // still returns what was collected.
             if (timedout)
@@ -156,7 +165,7 @@ namespace FenneRo
             bool timedout = false;
             clib.imsg("web_post: {0}", url);
             Uri uri;
-            int content_length = 0;
+            int content_length = -1;
             try
             {
                 uri = new Uri(url);
@@ -207,25 +216,28 @@ namespace FenneRo
             link.netprintf("{0}\r\n", formdata.ToString());
             if (!link.readline(out rline, "get_web_cmd", timeout * 1000, out timedout, out err))
             {
+                link.close();
                 reason = "-ERR " + err;
                 return null;
             }
             string[] words = rline.string_words();
             if (words.Count() < 2)
             {
+                link.close();
                 reason = "-ERR NO HTTP RESPONSE";
                 return null;
             }
             int response = clib.atoi(words[1]);
             if (response >= 300 || response < 0)
             {
+                link.close();
                 reason = "-ERR " + rline;
                 return null;
             }
             while (true)
             {
                 // Unlike get_web_cmd, this loop has no exit check and stops only on a read
-                // failure, a timeout or the end of the header.
+                // failure, a timeout or the end of the body.
                 if (!link.readline(out rline, "get_web_cmd", timeout * 1000, out timedout, out err))
                 {
                     break;
@@ -260,6 +272,10 @@ namespace FenneRo
                 {
                     clib.imsg("End of header clen={0} ", content_length);
 
+                    if (content_length < 0)
+                    {
+                        continue;
+                    }
                     if (content_length == 0)
                     {
                         break;
@@ -271,6 +287,7 @@ namespace FenneRo
 
 
             }
+            link.close();
             if (timedout)
             {
                 reason = "-ERR timeout occurred\r\n";

@@ -42,9 +42,19 @@ namespace Mylib
             }
             catch (Exception e)
             {
+                tcp.Close();
                 err = e.Message;
                 return false;
             }
+        }
+
+        /// <summary>
+        /// Ends the connection and releases its socket.
+        /// </summary>
+        public void close()
+        {
+            if (stream != null) stream.Close();
+            tcp.Close();
         }
 
         /// <summary>

@@ -2,6 +2,11 @@ using System;
 using System.Collections.Specialized;
 using System.IO;
 using System.Net;
+using System.Net.Security;
+using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using System.Threading;
 using classmon.Mon;
 using FenneRo;
 using LordaRel.MWLib;
@@ -54,6 +59,23 @@ namespace Student.Tests
             lock (Server.list) Server.list.Clear();
             Server.find_by_teacher("nobody@example.org");
             Assert.Empty(Server.list);
+
+            // A lookup reply without the local list: nothing to try there.
+            using (var lookup = new OneReplyServer("HTTP/1.0 200 OK\r\nContent-Length: 12\r\n\r\n+OK cloudip=", t.Dir))
+            {
+                Ini.do_set(En.server_ip, lookup.Host);
+                try
+                {
+                    Server.find_by_teacher("nobody@example.org");
+                    bool samehost;
+                    Assert.False(new Server("Gone", "", TeacherFixture.Room, "gone@example.org", true, false).find_server(false, out samehost));
+                    Assert.Empty(Server.list);
+                }
+                finally
+                {
+                    Ini.do_set(En.server_ip, t.Host);
+                }
+            }
         }
 
         [Fact]
@@ -154,6 +176,31 @@ namespace Student.Tests
                 Assert.Equal("+OK cloudip=&localip=" + t.Host, wc.UploadValues(url, nv, false).Trim());
                 Assert.Equal("+OK cloudip=&localip=" + t.Host, wc.UploadValues(url, nv, true).Trim());
                 Assert.Throws<ArgumentException>(() => wc.UploadValues("http://127.0.0.1:1/x", nv, false));
+
+                // A body that ends with the connection, not with a length.
+                using (var server = new OneReplyServer("HTTP/1.0 200 OK\r\n\r\n+OK no length\r\n", t.Dir))
+                    Assert.Equal("+OK no length\r\n", wc.UploadValues("http://" + server.Host + "/x", nv, true));
+            }
+        }
+
+        [Fact]
+        public void RequestsAndPostsCloseTheirConnection()
+        {
+            string reply;
+            using (var server = new OneReplyServer("HTTP/1.0 200 OK\r\nContent-Length: 3\r\n\r\n+OK", t.Dir))
+            {
+                Ini.do_set(En.server_ip, server.Host);
+                try
+                {
+                    Assert.True(MonClient.eyestudy_cmd("connect&teacher=" + TeacherFixture.Id, out reply));
+                }
+                finally
+                {
+                    Ini.do_set(En.server_ip, t.Host);
+                }
+                using (MyWebClient wc = new MyWebClient())
+                    Assert.Equal("+OK", wc.UploadValues("http://" + server.Host + "/x", new NameValueCollection(), true));
+                Assert.True(TeacherFixture.WaitFor(() => server.Closed == 2, 5));
             }
         }
 
@@ -208,6 +255,66 @@ namespace Student.Tests
             Teacher.list.Clear();
             Teacher.load();
             Assert.Equal(new[] { "first@example.org", "second@example.org" }, Teacher.list.ConvertAll(x => x.username));
+        }
+    }
+
+    /// <summary>
+    /// A server on this machine that answers every request over TLS (with the stand-in teacher's
+    /// certificate) with one fixed reply. Host is what the app is given: it adds one to the port
+    /// for TLS. A reply without a Content-Length ends its connection; after one with it, the server
+    /// waits for the client to end it, and counts it in Closed.
+    /// </summary>
+    class OneReplyServer : IDisposable
+    {
+        TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        public string Host;
+        public int Closed;
+
+        public OneReplyServer(string reply, string dir)
+        {
+            var cert = new X509Certificate2(Path.Combine(dir, "teacher.pfx"), "");
+            listener.Start();
+            Host = "127.0.0.1:" + (((IPEndPoint)listener.LocalEndpoint).Port - 1);
+            new Thread(() =>
+            {
+                while (true)
+                {
+                    TcpClient c;
+                    try
+                    {
+                        c = listener.AcceptTcpClient();
+                    }
+                    catch (Exception)
+                    {
+                        return;
+                    }
+                    try
+                    {
+                        using (c)
+                        using (var ssl = new SslStream(c.GetStream()))
+                        {
+                            ssl.AuthenticateAsServer(cert);
+                            string head = "";
+                            for (int ch; !head.EndsWith("\r\n\r\n") && (ch = ssl.ReadByte()) >= 0; )
+                                head += (char)ch;
+                            byte[] b = Encoding.ASCII.GetBytes(reply);
+                            ssl.Write(b, 0, b.Length);
+                            if (!reply.Contains("Content-Length")) continue;
+                            c.ReceiveTimeout = 10000;
+                            while (ssl.Read(b, 0, b.Length) > 0) { }
+                            Interlocked.Increment(ref Closed);
+                        }
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
+            }) { IsBackground = true }.Start();
+        }
+
+        public void Dispose()
+        {
+            listener.Stop();
         }
     }
 

@@ -384,7 +384,7 @@ namespace LordaRel.MWLib
         public static FInfo file_info(string fullname)
         {
             long time = 0;
-            int size = 0;
+            long size = 0;
             string alt_filename = string.Empty;
             string filename = "unknown";
             FileInfo d = new FileInfo(fullname);
@@ -400,10 +400,12 @@ namespace LordaRel.MWLib
             }
             try
             {
+                // With no candidate at all the defaults stay; a folder still gives its name and time.
+                if (!d.Exists && !Directory.Exists(d.FullName))
+                    throw new FileNotFoundException(d.FullName);
                 time = mwlib.safe_date_to_utc(d.LastWriteTimeUtc);
                 filename = d.Name;
-                // Sizes over int range do not fit in the int field.
-                size = (int)d.Length;
+                size = d.Length;
             }
             catch (Exception ex)
             {
@@ -432,13 +434,13 @@ namespace LordaRel.MWLib
     {
         public string filename;
         public string fullname;
-        public int size;
+        public long size;
         public long timestamp;
         public bool is_folder; // reverse for cross-use
         public bool backintime_current;
         public int backintime_color;
 
-        public FInfo(string xfilename, string xfullname, int xsize, long xtime, bool xfolder)
+        public FInfo(string xfilename, string xfullname, long xsize, long xtime, bool xfolder)
         {
             filename = xfilename;
             fullname = xfullname;

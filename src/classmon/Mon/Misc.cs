@@ -32,6 +32,7 @@ namespace classmon.Mon
 		}
 
 		public static string dis_to, dis_msg;
+		static readonly object sync = new object ();
 		public static bool need_upgrade;
 
 		public static void set_version ()
@@ -57,10 +58,15 @@ namespace classmon.Mon
 				System.Threading.Thread.Sleep (100);
 
 				if (dis_msg != null) {
-					clib.imsg ("MISC_IDLE: DIS_SEND EVENT {0} {1}", dis_to, dis_msg);
-					Local.dis_send (dis_to, dis_msg);
-					dis_to = null;
-					dis_msg = null;
+					string to, msg;
+					lock (sync) {
+						to = dis_to;
+						msg = dis_msg;
+						dis_to = null;
+						dis_msg = null;
+					}
+					clib.imsg ("MISC_IDLE: DIS_SEND EVENT {0} {1}", to, msg);
+					Local.dis_send (to, msg);
 				}
 			}
 			clib.imsg ("Thread: MISC_IDLE finished OK");
@@ -70,9 +76,11 @@ namespace classmon.Mon
 		{
 			clib.imsg ("misc: dis_send: {0} {1}", to, msg);
 			// dis_to is set before dis_msg because the idle thread sends as soon as it sees
-			// dis_msg non-null.
-			dis_to = to;
-			dis_msg = msg;
+			// dis_msg non-null; the lock keeps the pair together while the idle thread takes it.
+			lock (sync) {
+				dis_to = to;
+				dis_msg = msg;
+			}
 		}
 
 		public static void set_myname (string x)
@@ -86,7 +94,7 @@ namespace classmon.Mon
 		public static void http_get (string url)
 		{
 			using (MyWebClient wc = new MyWebClient ()) {
-				wc.UploadValues (url, null, false);
+				wc.UploadValues (url, new System.Collections.Specialized.NameValueCollection (), false);
 			}
 		}
 

@@ -266,10 +266,12 @@ namespace classmon.Mon
 
         /// <summary>
         /// Tries hosts in list order and returns the first one that answers. Empty entries fail in
-        /// test_host without a request.
+        /// test_host without a request; a missing list (a lookup reply without it) finds nothing.
         /// </summary>
         private static string find_server_in(string x, string username )
         {
+            if (x == null)
+                return null;
             string[] hostlist = x.Split(",".ToCharArray());
             foreach (string host in hostlist)
             {

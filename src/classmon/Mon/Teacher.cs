@@ -60,13 +60,15 @@ namespace classmon.Mon
             clib.create_path_if(fname);
             try
             {
-                TextWriter writer = new StreamWriter(fname);
-                foreach (Teacher s in list)
+                using (TextWriter writer = new StreamWriter(fname))
                 {
-                        // One JSON object per line, because load reads the file back line by line.
-                        writer.Write(s.tofile() + "\n");
+                    foreach (Teacher s in list)
+                    {
+                            // One JSON object per line, because load reads the file back line by line.
+                            writer.Write(s.tofile() + "\n");
+                    }
+                    writer.Close();
                 }
-                writer.Close();
             }
             catch (Exception e)
             {

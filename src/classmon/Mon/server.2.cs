@@ -382,10 +382,12 @@ namespace classmon.Mon
 
         /// <summary>
         /// Returns the first address in the comma list that answers testhost for this teacher, or
-        /// null. Empty items from ",," are rejected by test_host.
+        /// null. Empty items from ",," are rejected by test_host; a missing list finds nothing.
         /// </summary>
         private static string find_server_in(string x, string username)
         {
+            if (x == null)
+                return null;
             string[] ary = x.Split(",".ToCharArray());
 
             foreach (var y in ary)

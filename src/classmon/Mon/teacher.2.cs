@@ -74,7 +74,7 @@ namespace classmon.Mon
         }
 
         /// <summary>
-        /// Rewrites the whole file from the list; on an exception the writer is left open and the
+        /// Rewrites the whole file from the list; on an exception the writer is closed and the
         /// file may be only partly written.
         /// </summary>
         public static void save()
@@ -84,12 +84,14 @@ namespace classmon.Mon
             clib.create_path_if(path);
             try
             {
-                TextWriter writer = new StreamWriter(path);
-                foreach (var y in list)
+                using (TextWriter writer = new StreamWriter(path))
                 {
-                    writer.Write(y.tofile() + "\n");
+                    foreach (var y in list)
+                    {
+                        writer.Write(y.tofile() + "\n");
+                    }
+                    writer.Close();
                 }
-                writer.Close();
             }
             catch (Exception ex)
             {
