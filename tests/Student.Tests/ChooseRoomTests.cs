@@ -71,7 +71,10 @@ namespace Student.Tests
         {
             // The teacher's class, not joined yet; the scan's announcements refresh this entry.
             Server s = new Server("Teacher", t.Host, TeacherFixture.Room, TeacherFixture.Id, true, false);
-            lock (Server.list) Server.list.Add(s);
+            // A joined class whose teacher is not there.
+            Server gone = new Server("Gone", t.Host, "art", "gone@example.org", true, false);
+            gone.joined = true;
+            lock (Server.list) Server.list.AddRange(new[] { s, gone });
             Thread thread;
             ChooseRoom form = Open(out thread);
             Assert.True(TeacherFixture.WaitFor(() => (bool)form.Invoke((Func<bool>)(() =>
@@ -80,8 +83,21 @@ namespace Student.Tests
                     return Server.list.TrueForAll(x => Row(form, x) != null);
             })), 10));
 
+            // Connecting to it fails: the dialog says so and stays open, with no result.
             form.Invoke((Action)(() =>
             {
+                Row(form, gone).Selected = true;
+                Find<Button>(form, "button1").PerformClick();
+            }));
+            Form box = null;
+            Assert.True(TeacherFixture.WaitFor(() => (box = (Form)form.Invoke((Func<Form>)(() => Application.OpenForms.OfType<Form>().FirstOrDefault(f => f != form && f.Visible)))) != null, 30));
+            box.Invoke((Action)(() => box.Close()));
+            Assert.Equal(DialogResult.None, form.DialogResult);
+            Assert.True(thread.IsAlive);
+
+            form.Invoke((Action)(() =>
+            {
+                Row(form, gone).Selected = false;
                 ListViewItem row = Row(form, s);
                 Assert.Equal(new[] { TeacherFixture.Room, "Teacher" }, new[] { row.Text, row.SubItems[1].Text });
                 row.Selected = true;
@@ -92,6 +108,7 @@ namespace Student.Tests
             Assert.Same(s, form.chosen);
             Assert.NotNull(t.WaitLine("cmd=join&student_name=Ann%20Lee&classname=home&code=" + s.mycode, 1));
             Assert.True(thread.Join(10000), "the dialog closes after the join");
+            Assert.Equal(DialogResult.OK, form.DialogResult);
         }
 
         [Fact]

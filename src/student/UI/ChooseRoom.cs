@@ -136,7 +136,7 @@ namespace student.UI
         /// <summary>
         /// Runs on the worker thread. It only sets fields (current_status through cb_status,
         /// failed_message, can_close), and timer_Tick applies them on the UI thread within a
-        /// second.
+        /// second, setting DialogResult to OK when it closes the form.
         /// </summary>
         private void worker_DoWork(object sender, DoWorkEventArgs e)
         {
@@ -160,7 +160,6 @@ namespace student.UI
                     can_close = true;
                 }
             }
-            DialogResult = DialogResult.OK;
         }
 
         private void timer_Tick(object sender, EventArgs e)
@@ -168,6 +167,8 @@ namespace student.UI
             l_clue.Text = current_status;
             if (can_close)
             {
+                // Set here, on the UI thread, and only for a choice that worked.
+                DialogResult = DialogResult.OK;
                 Close();
             }
             else
@@ -251,9 +252,10 @@ namespace student.UI
             MonClient.scan_servers_end();
             current_status = "Connecting... (please wait)";
             this.Cursor = Cursors.WaitCursor;
-            chosen = (Server)p_list.SelectedItems[0].Tag;
-            // While a connection is running, another click does not start a second worker.
+            // While a connection is running, another click does not start a second worker, nor
+            // change the server that it connects.
             if (worker.IsBusy) return;
+            chosen = (Server)p_list.SelectedItems[0].Tag;
             worker.RunWorkerAsync();
         }
 
