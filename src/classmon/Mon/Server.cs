@@ -232,7 +232,7 @@ namespace classmon.Mon
         public static void find_by_teacher_start(string teacher)
         {
             // Queues the lookup so that find_by_teacher can run it away from the caller.
-            MonClient.background_teacher.Add(teacher);
+            lock (MonClient.background_teacher) MonClient.background_teacher.Add(teacher);
         }
         /// <summary>
         /// ips holds the cloudip value and cloudips the localip value, so local addresses are tried

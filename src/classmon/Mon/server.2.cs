@@ -341,7 +341,7 @@ namespace classmon.Mon
         /// </summary>
         public static void find_by_teacher_start(string teacher) 
         {
-            MonClient.background_teacher.Add(teacher);
+            lock (MonClient.background_teacher) MonClient.background_teacher.Add(teacher);
         }
         
         /// <summary>

@@ -148,6 +148,7 @@ namespace Student.Droid
 
 		protected override void OnDestroy()
 		{
+			tick_stop();
 			base.OnDestroy();
 
 			GenericGui .showing_connect = false;

@@ -242,6 +242,7 @@ namespace Student.Droid
         }
 		protected override void OnDestroy()
 		{
+			tick_stop();
 			base.OnDestroy();
             // Cleared only on destroy. Pausing leaves showing_connect set, and only is_visible
             // changes.

@@ -36,8 +36,13 @@ namespace Student.Droid
             base.OnStart();
             SetupView();
 			update_display();
-			// Polls the log once a second.
+			// Polls the log once a second, until OnStop.
 			tick_start(1);
+        }
+        protected override void OnStop()
+        {
+            tick_stop();
+            base.OnStop();
         }
         protected override void OnDestroy()
         {
