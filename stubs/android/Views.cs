@@ -288,6 +288,14 @@ namespace Android.Widget
         {
         }
 
+        public void SetMinWidth(int pixels)
+        {
+        }
+
+        public void SetMaxWidth(int pixels)
+        {
+        }
+
         public void SetSingleLine()
         {
         }

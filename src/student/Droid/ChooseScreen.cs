@@ -176,10 +176,13 @@ namespace Student.Droid
 				string msg;
 				if (!MonClient .open_server(server, out msg, cb_status, true))
 				{
+					// The screen stays open, and the tick shows the message.
+					MonClient .add_user_msg("choose", "Unable to connect: " + msg);
+					return;
 				}
 			}
 
-			// The screen is closed whether the join or open worked or failed.
+			// The screen is closed once the join is started or the open worked.
 			can_close = true;
 		}
 
@@ -227,10 +230,18 @@ namespace Student.Droid
 
 				t1.Text = item.classroom;
 
+				// A recycled row may have shown another server, so both branches set text and width.
 				if (item.joined)
+				{
 					t2.Text = "joined";
+					t2.SetMinWidth(0);
+					t2.SetMaxWidth(int.MaxValue);
+				}
 				else
+				{
+					t2.Text = "";
 					t2.SetWidth(1);
+				}
 
 				t3.Text = "Teacher: " + item.teachername + " (" + item.username + ")";
 				string host = "";

@@ -187,8 +187,8 @@ namespace Student.Droid
             }
             if (bm == null)
             {
-                Stream stream2 = Assets.Open("noone.png");
-                bm = XImage.FromStream(stream2);
+                using (Stream stream2 = Assets.Open("noone.png"))
+                    bm = XImage.FromStream(stream2);
             }
             chat.face.SetImageBitmap(bm.image);
         }

@@ -215,6 +215,7 @@ namespace Student.Droid
 				image_select_context.ContentResolver .OpenInputStream (imageUri);
 
 			var img = XImage.FromStream(imageStream);
+			imageStream.Close();
 
 			// If the stream does not decode to an image, the call goes to another ImageSelect_cb
 			// overload and the stored callback is not run.

@@ -184,7 +184,8 @@ namespace Student.Droid
 					myface = LordaRel.XImage.XImage.FromFile (fname);
 			}
 			if (myface == null)
-				myface = LordaRel.XImage.XImage.FromStream (Assets.Open ("noone.png"));			
+				using (var stream = Assets.Open ("noone.png"))
+					myface = LordaRel.XImage.XImage.FromStream (stream);
 			chat.face.SetImageBitmap (myface.image);
 
 		}
