@@ -93,10 +93,10 @@ namespace FenneRo
                 if (doing_header)
                 {
                     header.Append(rline);
-                    if (rline.StartsWith("Content-Length: "))
+                    if (rline.StartsWith("Content-Length: ", StringComparison.OrdinalIgnoreCase))
                     {
-                        // The prefix is 16 characters long and matched case-sensitively, so with
-                        // any other capitalisation the body is read as if it had no length.
+                        // The prefix is 16 characters long and matched in any capitalisation, as
+                        // HTTP allows.
                         content_length = clib.atoi(rline.Substring(16));
                     }
                 }
@@ -250,7 +250,7 @@ namespace FenneRo
                 if (doing_header)
                 {
                     header.Append(rline);
-                    if (rline.StartsWith("Content-Length: "))
+                    if (rline.StartsWith("Content-Length: ", StringComparison.OrdinalIgnoreCase))
                     {
                         content_length = clib.atoi(rline.Substring(16));
                     }

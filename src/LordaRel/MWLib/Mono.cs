@@ -92,13 +92,13 @@ namespace LordaRel.MWLib
             if (fname.EndsWith(".pptx", StringComparison.OrdinalIgnoreCase))
                 return "document-presentation.png";
             // script
-            if (fname.EndsWith(".c"))
+            if (fname.EndsWith(".c", StringComparison.OrdinalIgnoreCase))
                 return "x-text-script.png";
-            if (fname.EndsWith(".h"))
+            if (fname.EndsWith(".h", StringComparison.OrdinalIgnoreCase))
                 return "x-text-script.png";
             if (fname.EndsWith(".cpp", StringComparison.OrdinalIgnoreCase))
                 return "x-text-script.png";
-            if (fname.EndsWith(".cs"))
+            if (fname.EndsWith(".cs", StringComparison.OrdinalIgnoreCase))
                 return "x-text-script.png";
             // video
             if (fname.EndsWith(".avi", StringComparison.OrdinalIgnoreCase))

@@ -21,6 +21,7 @@ namespace classmon.Mon
 		public UdpSend (string mcastGroup, string port, string ttl, string rep, string data)
 		{
 			nics = NetworkInterface.GetAllNetworkInterfaces ();
+			Socket oSocket = null;
 
 			try {
 				Console.WriteLine ("MCAST Send on Group: {0} Port: {1} TTL: {2}", mcastGroup, port, ttl);
@@ -32,7 +33,7 @@ namespace classmon.Mon
 				// sends on the default interface and then stops. Example: with two eligible NICs,
 				// passes 0 and 1 send on each, pass 2 sends on the default and breaks.
 				for (int nic = 0; nic < 10; nic++) {
-					Socket oSocket = new Socket (AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+					oSocket = new Socket (AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
 
 					MulticastOption mcastOption = new MulticastOption (ip);
 					oSocket.SetSocketOption (SocketOptionLevel.IP, SocketOptionName.AddMembership, mcastOption);
@@ -64,6 +65,9 @@ namespace classmon.Mon
 
 			} catch (Exception oException) {
 				Console.Error.WriteLine (oException.Message);
+				// The socket of the pass that threw is closed too.
+				if (oSocket != null)
+					oSocket.Close ();
 			}
 		}
 
@@ -146,8 +150,14 @@ namespace classmon.Mon
 		public UdpRecv (string mcastGroup, string port)
 		{
 			s = new Socket (AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-			IPEndPoint iep = new IPEndPoint (IPAddress.Any, int.Parse (port));
-			s.Bind (iep);
+			try {
+				IPEndPoint iep = new IPEndPoint (IPAddress.Any, int.Parse (port));
+				s.Bind (iep);
+			} catch {
+				// e.g. the port is bound by another program: the socket is not kept.
+				s.Close ();
+				throw;
+			}
 
 			IPAddress ip = IPAddress.Parse (mcastGroup);
 			try {

@@ -97,6 +97,7 @@ namespace classmon.Mon
             {
                 list.Remove(x);
             }
+            version++;
             save();
         }
         /// <summary>
@@ -203,7 +204,7 @@ namespace classmon.Mon
             if (localhosts == null)
                 localhosts = udphost;
             if(udphost !=null)
-                if(!localhosts.Contains(udphost))
+                if(Array.IndexOf(localhosts.Split(','), udphost) < 0)
                     localhosts = udphost +","+localhosts;
 
             ips = find_server_in(localhosts,username);
@@ -463,23 +464,25 @@ namespace classmon.Mon
             try
             {
                 clib.imsg("Saving...");
-                TextWriter writer = new StreamWriter(fname);
-                clib.imsg("Saving...2");
-                lock (list)
+                using (TextWriter writer = new StreamWriter(fname))
                 {
-                    foreach (Server s in list)
+                    clib.imsg("Saving...2");
+                    lock (list)
                     {
-                        clib.imsg("Saving...3");
-                        // Only manual or joined entries are kept. Servers that were only
-                        // discovered are not saved.
-                        if (s.manual||s.joined)
-                            writer.Write(s.tofile() + "\n");
-                        clib.imsg("Saving...4");
+                        foreach (Server s in list)
+                        {
+                            clib.imsg("Saving...3");
+                            // Only manual or joined entries are kept. Servers that were only
+                            // discovered are not saved.
+                            if (s.manual||s.joined)
+                                writer.Write(s.tofile() + "\n");
+                            clib.imsg("Saving...4");
+                        }
                     }
-                }
-                clib.imsg("Saving...5");
+                    clib.imsg("Saving...5");
 
-                writer.Close();
+                    writer.Close();
+                }
             }
             catch (Exception e)
             {
@@ -504,6 +507,9 @@ namespace classmon.Mon
                         line = reader.ReadLine();
                         if (line == null)
                             break;
+                        // A blank line, which a failed tofile() writes, holds no server.
+                        if (line.Length == 0)
+                            continue;
                         clib.imsg("reading {0}", line);
                         lock (list)
                         {

@@ -91,6 +91,9 @@ namespace classmon.Mon
                         line = reader.ReadLine();
                         if (line == null)
                             break;
+                        // A blank line, which a failed tofile() writes, holds no teacher.
+                        if (line.Length == 0)
+                            continue;
                         // A line that fails to parse ends the read, and entries already added stay
                         // in the list.
                         list.Add(fromfile(line));

@@ -167,6 +167,7 @@ namespace classmon.Mon
         {
             lock (list)
                 list.Remove(x);
+            version++;
 
             save();
         }
@@ -298,7 +299,7 @@ namespace classmon.Mon
 
             // Puts the multicast address first so it is tried before the cloud-reported local
             // addresses.
-            if (udphost != null && !localhosts.Contains(udphost))
+            if (udphost != null && Array.IndexOf(localhosts.Split(','), udphost) < 0)
             {
                 localhosts = udphost + "," + localhosts;
             }
@@ -678,23 +679,25 @@ namespace classmon.Mon
             try
             {
                 clib.imsg("Saving...");
-                TextWriter writer = new StreamWriter(path);
-                clib.imsg("Saving...2");
-                // Only manual or joined servers are written, so discovered but unjoined ones
-                // vanish on restart.
-                lock (list)
-                    foreach (var y in list)
-                    {
-                        clib.imsg("Saving...3");
-                        // only save the ones we have joined
-                        if ((y.manual) || (y.joined))
+                using (TextWriter writer = new StreamWriter(path))
+                {
+                    clib.imsg("Saving...2");
+                    // Only manual or joined servers are written, so discovered but unjoined ones
+                    // vanish on restart.
+                    lock (list)
+                        foreach (var y in list)
                         {
-                            writer.Write(y.tofile() + "\n");
+                            clib.imsg("Saving...3");
+                            // only save the ones we have joined
+                            if ((y.manual) || (y.joined))
+                            {
+                                writer.Write(y.tofile() + "\n");
+                            }
+                            clib.imsg("Saving...4");
                         }
-                        clib.imsg("Saving...4");
-                    }
-                clib.imsg("Saving...5");
-                writer.Close();
+                    clib.imsg("Saving...5");
+                    writer.Close();
+                }
             }
             catch (Exception ex)
             {
@@ -719,6 +722,8 @@ namespace classmon.Mon
                         string x = reader.ReadLine();
                         if (x == null)
                             break;
+                        if (x.Length == 0)
+                            continue;
 
                         clib.imsg("reading {0}", x);
 

@@ -40,8 +40,7 @@ namespace classmon.Mon
         }
 
         /// <summary>
-        /// A blank line from a failed tofile() deserializes to null, and load() adds that null to
-        /// the list.
+        /// A blank line from a failed tofile() deserializes to null, so load() skips blank lines.
         /// </summary>
         public static Teacher fromfile(string x)
         {
@@ -118,6 +117,8 @@ namespace classmon.Mon
                         string x = reader.ReadLine();
                         if (x == null)
                             break;
+                        if (x.Length == 0)
+                            continue;
                         list.Add(fromfile(x));
                     }
                 }
