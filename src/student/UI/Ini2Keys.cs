@@ -1,18 +1,3 @@
-using classmon.Mon;
-
-namespace classmon.Mon
-{
-	public enum ConState 
-	{
-		showrooms,
-		joined,
-		joinfail,
-		loggedin,
-		loginfail,
-        info,
-	}
-}
-
 namespace student.UI
 {
 	public enum En2

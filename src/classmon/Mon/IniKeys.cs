@@ -1,5 +1,3 @@
-using classmon.Mon;
-
 namespace classmon.Mon
 {
 	public enum Etype

@@ -1,0 +1,12 @@
+namespace classmon.Mon
+{
+	public enum ConState 
+	{
+		showrooms,
+		joined,
+		joinfail,
+		loggedin,
+		loginfail,
+        info,
+	}
+}
