@@ -5,8 +5,7 @@ using FenneRo;
 namespace classmon.Mon
 {
 	/// <summary>
-	/// Thirteen-entry settings store indexed by En value. ilist and mydata sizes must match the
-	/// number of En values.
+	/// Settings store indexed by En value; ilist and mydata hold one slot per key before En.last.
 	/// </summary>
 	public class Ini
 	{
@@ -30,8 +29,8 @@ namespace classmon.Mon
 		}
 
 		static string savepath;
-		public static IniEntry[] ilist = new IniEntry[13];
-		static string[] mydata = new string[13];
+		public static IniEntry[] ilist = new IniEntry[(int)En.last];
+		static string[] mydata = new string[(int)En.last];
 
 		static bool load (string path)
 		{

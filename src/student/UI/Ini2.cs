@@ -5,8 +5,8 @@ using FenneRo;
 namespace student.UI
 {
 	/// <summary>
-	/// Two-entry settings store. A slot's index is its En2 value, so both arrays must be sized to
-	/// the number of En2 values.
+	/// Settings store. A slot's index is its En2 value; both arrays hold one slot per key before
+	/// En2.last.
 	/// </summary>
 	public class Ini2
 	{
@@ -30,8 +30,8 @@ namespace student.UI
 		}
 
 		static string savepath;
-		public static IniEntry[] ilist = new IniEntry[2];
-		static string[] mydata = new string[2];
+		public static IniEntry[] ilist = new IniEntry[(int)En2.last];
+		static string[] mydata = new string[(int)En2.last];
 
 		/// <summary>
 		/// savepath is set first so that save can still write a new file when reading fails. Every
