@@ -73,11 +73,11 @@ namespace classmon.Mon
         /// </summary>
         public string state()
         {
-            string stateif = "";
-            if (islocal) stateif += " Local";
-            if (!islocal) stateif += " Offline";
-            if (visible()) stateif = " Active";
-            return stateif.Trim();
+            string text = "";
+            if (islocal) text += " Local";
+            if (!islocal) text += " Offline";
+            if (visible()) text = " Active";
+            return text.Trim();
         }
         /// <summary>
         /// A manual host in the ini settings overrides whatever discovery found.
@@ -236,30 +236,30 @@ namespace classmon.Mon
             lock (MonClient.background_teacher) MonClient.background_teacher.Add(teacher);
         }
         /// <summary>
-        /// ips holds the cloudip value and cloudips the localip value, so local addresses are tried
-        /// first. The only effect is what test_host does on success.
+        /// Local addresses are tried before cloud ones. The only effect is what test_host does on
+        /// success.
         /// </summary>
         public static void find_by_teacher(string teacher)
         {
             string x;
-            string ips = "";
-            string cloudips ="";
+            string cloudips = "";
+            string localips ="";
 
             if (MonClient.eyestudy_cmd("connect&teacher=" + teacher, out x))
             {
                 x = x.TrimEnd("\r\n".ToCharArray());
-                ips = x.get_param("cloudip");
-                cloudips = x.get_param("localip");
+                cloudips = x.get_param("cloudip");
+                localips = x.get_param("localip");
             }
             else
             {
                 return;
             }
-            clib.imsg("Cloudhosts {0} \n", ips);
-            clib.imsg("Localhosts {0} \n", cloudips);
-            if (find_server_in(cloudips,teacher) !=null)
+            clib.imsg("Cloudhosts {0} \n", cloudips);
+            clib.imsg("Localhosts {0} \n", localips);
+            if (find_server_in(localips,teacher) !=null)
                 return;
-            if (find_server_in(ips, teacher) != null)
+            if (find_server_in(cloudips, teacher) != null)
                 return;
             return;
 

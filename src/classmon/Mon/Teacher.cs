@@ -39,9 +39,9 @@ namespace classmon.Mon
         /// </summary>
         public static void add(string x)
         {
-            Teacher twit = new Teacher();
-            twit.username = x;
-            list.Add(twit);
+            Teacher t = new Teacher();
+            t.username = x;
+            list.Add(t);
         }
         public static void remove(string x)
         {

@@ -171,7 +171,7 @@ namespace Student.Droid
         App app;
         PlatformGui gc;
 
-        TabHost.TabSpec spec1;
+        TabHost.TabSpec blackboard_spec;
         
         public View the_root_view;
 
@@ -212,7 +212,7 @@ namespace Student.Droid
             spec.SetContent(intent);
             this.TabHost.AddTab(spec);
 
-            spec1 = spec;
+            blackboard_spec = spec;
 
             intent = new Intent(this, typeof(StudyScreen));
             intent.AddFlags(ActivityFlags.NewTask);
@@ -357,12 +357,12 @@ namespace Student.Droid
         }
 
         /// <summary>
-        /// Setting the indicator on spec1 after the tab was added may not update the shown label;
-        /// the loop colors every tab red whatever item and count are.
+        /// Setting the indicator on blackboard_spec after the tab was added may not update the shown
+        /// label; the loop colors every tab red whatever item and count are.
         /// </summary>
         public void tab_indicator(int item, int count)
         {
-            spec1.SetIndicator("Blackboard (" + count + ")", Resources.GetDrawable(Resource.Drawable.ic_tab_artists));
+            blackboard_spec.SetIndicator("Blackboard (" + count + ")", Resources.GetDrawable(Resource.Drawable.ic_tab_artists));
 
             for (int i = 0; i < TabHost.TabWidget.ChildCount; i++)
             {

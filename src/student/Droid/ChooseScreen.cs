@@ -223,51 +223,51 @@ namespace Student.Droid
 						Resource.Layout.ChooseRow, parent, false))
 						as LinearLayout;
 
-				var t1= (view .FindViewById(Resource.Id.classroom) as TextView);
-				var t2 = (view .FindViewById(Resource.Id.joined) as TextView);
-				var t3 = (view .FindViewById(Resource.Id.teachername) as TextView);
-				var t4 = (view .FindViewById(Resource.Id.status) as TextView);
+				var classroom_text= (view .FindViewById(Resource.Id.classroom) as TextView);
+				var joined_text = (view .FindViewById(Resource.Id.joined) as TextView);
+				var teacher_text = (view .FindViewById(Resource.Id.teachername) as TextView);
+				var status_text = (view .FindViewById(Resource.Id.status) as TextView);
 
-				t1.Text = item.classroom;
+				classroom_text.Text = item.classroom;
 
 				// A recycled row may have shown another server, so both branches set text and width.
 				if (item.joined)
 				{
-					t2.Text = "joined";
-					t2.SetMinWidth(0);
-					t2.SetMaxWidth(int.MaxValue);
+					joined_text.Text = "joined";
+					joined_text.SetMinWidth(0);
+					joined_text.SetMaxWidth(int.MaxValue);
 				}
 				else
 				{
-					t2.Text = "";
-					t2.SetWidth(1);
+					joined_text.Text = "";
+					joined_text.SetWidth(1);
 				}
 
-				t3.Text = "Teacher: " + item.teachername + " (" + item.username + ")";
+				teacher_text.Text = "Teacher: " + item.teachername + " (" + item.username + ")";
 				string host = "";
 				string h = item.host();
 				if (h != null && h.Length > 0)
 					host =  " - " + h;
 
-				t4.Text = "Status: " + item.state() + host;
+				status_text.Text = "Status: " + item.state() + host;
 
-				Color fg = Color.Black;
-				Color fg1 = Color.Black;
-				Color fg2 = Color.Black;
+				Color detail_color = Color.Black;
+				Color classroom_color = Color.Black;
+				Color joined_color = Color.Black;
 				// Active is checked after visible, so a server that is both shows green, not blue.
 				if (item.visible())
-					fg1 = Color.Rgb(  0,   0, 128);
+					classroom_color = Color.Rgb(  0,   0, 128);
 				if (item.isactive)
-					fg1 = Color.Rgb(  0, 128,   0);
+					classroom_color = Color.Rgb(  0, 128,   0);
 				// Rows that are neither visible nor active get grey detail text.
-				if (fg1 == Color.Black)
-					fg  = Color.Rgb(128, 128, 128);
+				if (classroom_color == Color.Black)
+					detail_color  = Color.Rgb(128, 128, 128);
 
-				t1.SetTextColor(fg1);
-				t2.SetTextColor(fg2);
+				classroom_text.SetTextColor(classroom_color);
+				joined_text.SetTextColor(joined_color);
 
-				t3.SetTextColor(fg);
-				t4.SetTextColor(fg);
+				teacher_text.SetTextColor(detail_color);
+				status_text.SetTextColor(detail_color);
 
 				return view;
 			}

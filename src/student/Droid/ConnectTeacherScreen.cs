@@ -66,15 +66,15 @@ namespace Student.Droid
 
 
             
-            List<string> objecs = new List<string>();
+            List<string> usernames = new List<string>();
 
-            foreach (Teacher course in Teacher.list)
+            foreach (Teacher teacher in Teacher.list)
             {
-                objecs.Add(course.username);
+                usernames.Add(teacher.username);
                 
             }
             // With no saved teachers the label is blanked so no heading shows over an empty list.
-            if (objecs.Count == 0)
+            if (usernames.Count == 0)
             {
                 teachersLabel.Text = string.Empty;
             }else {
@@ -85,7 +85,7 @@ namespace Student.Droid
             }
             // Rows show each teacher's username in list order; the adapter holds this snapshot and
             // is not refreshed after adding.
-            teachersList.Adapter = new ArrayAdapter<string>(this, Resource.Layout.teachers_row_layout, objecs);
+            teachersList.Adapter = new ArrayAdapter<string>(this, Resource.Layout.teachers_row_layout, usernames);
             
             
         }

@@ -59,11 +59,11 @@ namespace Student.Droid
 				Resource.Layout.card1,
 				parent, false)) as LinearLayout;
 
-			var tv0 = view.FindViewById<TextView> (Resource.Id.textView1);
-			var tv1 = view.FindViewById<TextView> (Resource.Id.textView2);
+			var classroom_text = view.FindViewById<TextView> (Resource.Id.textView1);
+			var host_text = view.FindViewById<TextView> (Resource.Id.textView2);
 
-			tv0.Text = s.classroom + "   " + s.teachername;
-			tv1.Text = s.host_extra ();
+			classroom_text.Text = s.classroom + "   " + s.teachername;
+			host_text.Text = s.host_extra ();
 
 			return view;
 		}

@@ -50,12 +50,12 @@ namespace Student.Droid
             ver.Gravity=GravityFlags.CenterHorizontal;
             layout.AddView(ver);
 
-			Button exc = new Button(this);
-			exc.Text = "View Debug Log";
-			exc.Click += (object a, EventArgs b) => {
+			Button log_btn = new Button(this);
+			log_btn.Text = "View Debug Log";
+			log_btn.Click += (object a, EventArgs b) => {
                 show_log();
 			};
-            layout.AddView(exc);
+            layout.AddView(log_btn);
 
             SetContentView (layout);
         }
