@@ -53,7 +53,7 @@ namespace FenneRo
             }
             link.netprintf("GET {0} HTTP/1.0\r\n", uri.PathAndQuery);
             link.netprintf("Host: {0}\r\n", uri.Host);
-            link.netprintf("\r\n", uri.PathAndQuery);
+            link.netprintf("\r\n");
             if (!link.readline(out rline, "get_web_cmd", timeout * 1000, out timedout, out err))
             {
                 link.close();

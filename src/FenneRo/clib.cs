@@ -62,12 +62,6 @@ namespace FenneRo
             return Path.GetFileName(fname);
         }
 
-        public static long file_size(string fname)
-        {
-            FileInfo f = new FileInfo(fname);
-            return f.Exists ? f.Length : 0;
-        }
-
         /// <summary>
         /// Like C's atoi: leading blanks and a sign, then digits; anything else ends the number,
         /// and no digits give 0. Example: " 200 OK" gives 200.

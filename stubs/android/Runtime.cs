@@ -213,9 +213,6 @@ namespace Android.Hardware
 {
     public class Camera
     {
-        public class CameraInfo
-        {
-        }
     }
 }
 

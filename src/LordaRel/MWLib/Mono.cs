@@ -171,13 +171,9 @@ namespace LordaRel.MWLib
         public static string ago_pretty(long t)
         {
             string future = "ago";
-            long now = clib.time();
             long delta = clib.time() - t;
-            // A delta of 0 takes the else branch but stays under 10 and reads "just now".
-            if (delta > 0)
-            {
-            }
-            else
+            // A delta of 0 counts as the future but stays under 10 and reads "just now".
+            if (delta <= 0)
             {
                 delta = Math.Abs(delta);
                 future = "in the future";
@@ -280,8 +276,7 @@ namespace LordaRel.MWLib
                     }
                     using (StreamReader sr = new StreamReader(s))
                     {
-                        string ss = sr.ReadToEnd();
-                        return ss;
+                        return sr.ReadToEnd();
                     }
                 }
             }
@@ -521,7 +516,7 @@ namespace LordaRel.MWLib
         public bool SOF
         {
             // True once the first line has been returned.
-            get { return this.fs.Position == 0 ? true : false; }
+            get { return this.fs.Position == 0; }
         }
         public void Close()
         {

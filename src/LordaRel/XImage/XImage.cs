@@ -69,8 +69,8 @@ namespace LordaRel.XImage
             // The smaller ratio keeps the aspect ratio, e.g. 4000x3000 with max 1000 gives ratio
             // 0.25 and 1000x750. A ratio above 1 enlarges smaller images.
             float ratio = Math.Min(
-                    (float)maxImageSize / realImage.Width,
-                    (float)maxImageSize / realImage.Height);
+                    maxImageSize / realImage.Width,
+                    maxImageSize / realImage.Height);
             // Clamped to at least 1 pixel so very thin images still give a valid bitmap.
             int width = Math.Max(1, (int)Math.Round(ratio * realImage.Width));
             int height = Math.Max(1, (int)Math.Round(ratio * realImage.Height));

@@ -197,9 +197,7 @@ namespace classmon.Mon
 				if (n > 0)
 					receivedData = receivedData.Substring (0, n);
 				return receivedData.Trim ();
-			} catch (SocketException e) {
-				if (e.Message.Length == 0)
-					return null;
+			} catch (SocketException) {
 				return null;
 			}
 		}

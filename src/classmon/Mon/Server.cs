@@ -292,7 +292,7 @@ namespace classmon.Mon
         {
             reason = "no response from request";
             string h = x.host();
-            if (h == null) return false; ;
+            if (h == null) return false;
             string cmd = String.Format("http://{0}/cmd/client.cgi?cmd=login&student_name={1}&classname={2}&code={3}&teacher={4}&device={5}",
                 x.host(),
                 MonClient.sd.name.url_space_encode(),
@@ -381,7 +381,7 @@ namespace classmon.Mon
                     {
                         c.lastseen = DateTime.Now;
                         c.isactive = true;
-                        newone = c;;
+                        newone = c;
                         c.teachername = teachername;
                         if (isudp)
                             c.udphost = host;

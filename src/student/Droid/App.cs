@@ -299,7 +299,6 @@ namespace Student.Droid
 
             else if (requestCode == 1002)
             {
-                var gc = this.gc;
                 // so this bit seems much easier for android, there is no image picker that
                 // returns a stream.
 

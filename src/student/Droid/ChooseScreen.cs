@@ -119,14 +119,11 @@ namespace Student.Droid
 
 		private void init()
 		{
-			List<string> friendsList = new List<string>();
-
 			displayed_servers = new List<Server>();
 
 			foreach (Server server in Server .list)
 			{
 				displayed_servers.Add(server);
-				friendsList.Add(server .classroom + "   " + server .teachername);
 			}
 
 			listView.Adapter = new MyAdapter (this);

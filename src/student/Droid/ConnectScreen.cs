@@ -169,21 +169,16 @@ namespace Student.Droid
         {
             if (Server.list.Count == 0)
             {
-                List<string> list_core = new List<string>();
                 listAdapter = null;
             }
             else
             {
-                List<string> list_core = new List<string>();
-                ServerListAdapter list_adapter = new ServerListAdapter(this);
-
                 // A fresh copy on each rebuild, so the adapter never sees Server.list change
                 // between draws.
                 displayed_servers = new List<Server>();
                 foreach (Server s in Server.list)
                 {
                     displayed_servers.Add(s);
-                    list_core.Add(s.classroom + "   " + s.teachername);
                 }
                 scanningLabel.Text = "Scanning local network for available classes, select class to join:";
 

@@ -50,10 +50,9 @@ namespace Student.Droid
 
             addButton.Click += delegate
             {
-                var st = editTextBox.Text;
+                string code = editTextBox.Text;
                 // An empty code skips saving, but the screen still closes either way.
-                if (st.Length>0) {
-                    String code = editTextBox.Text;
+                if (code.Length>0) {
                     // The code is stored and written at once; nothing here checks for duplicates
                     // or whitespace-only codes.
                     Teacher.add(code);

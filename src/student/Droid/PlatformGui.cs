@@ -57,8 +57,7 @@ namespace Student.Droid
 
 		public AppActivity app_activity()
 		{
-			AppActivity aa = (tabs_screen as ScreenRef).activity as AppActivity;
-			return aa;
+			return (tabs_screen as ScreenRef).activity as AppActivity;
 		}
 
 		/// <summary>
@@ -173,14 +172,9 @@ namespace Student.Droid
 		{
 			do_img_sel_callback = callback;
 
-			Android.Hardware.Camera.CameraInfo info =
-				new Android.Hardware.Camera.CameraInfo();
-
 			Activity a = (gsr as ScreenRef).activity;
 			image_select_context = a;	// save for later
 
-			string name = "new-photo-name.jpg";
-		
 			ContentValues values = new ContentValues();
 			// An empty MediaStore row is inserted first so the camera app has a content URI to
 			// write the photo into through ExtraOutput.
@@ -207,10 +201,6 @@ namespace Student.Droid
 
 		public void ImageSelect_cb(Intent data)
 		{
-			var path = System.IO.Path.Combine( System.Environment .GetFolderPath
-					 (System.Environment.SpecialFolder.MyPictures),
-					 "file-name.jpg");
-
  			var imageStream =
 				image_select_context.ContentResolver .OpenInputStream (imageUri);
 
@@ -248,8 +238,6 @@ namespace Student.Droid
 			img .SaveFileJpeg(temp_file);
 
 			System.IO.File.Copy(temp_file, send_file );
-
-			long size = clib.file_size(path);
 
 			do_img_sel_callback();
 		}

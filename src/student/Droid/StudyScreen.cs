@@ -59,7 +59,7 @@ namespace Student.Droid
         public override bool OnMenuItemSelected(int featureId, IMenuItem item)
         {
             // only one global menu to be used by all screens of app.
-            return (this.gc.app_activity() as Activity).OnMenuItemSelected(featureId, item);
+            return this.gc.app_activity().OnMenuItemSelected(featureId, item);
         }
         protected override void OnCreate(Bundle bundle)
         {

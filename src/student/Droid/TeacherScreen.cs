@@ -33,7 +33,7 @@ namespace Student.Droid
 		/// </summary>
 		public override bool OnMenuItemSelected (int featureId, IMenuItem item)
 		{
-			return (gc.app_activity () as Activity).OnMenuItemSelected (featureId, item);
+			return gc.app_activity ().OnMenuItemSelected (featureId, item);
 		}
 
 		protected override void OnCreate (Bundle bundle)

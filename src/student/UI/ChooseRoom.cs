@@ -85,7 +85,7 @@ namespace student.UI
 
         private void add_item(Server s) {
             ListViewItem i = new ListViewItem();
-            ListViewItem.ListViewSubItem si = new ListViewItem.ListViewSubItem();
+            ListViewItem.ListViewSubItem si;
             // Every handler casts Tag back to Server, so each row must carry one.
             i.Tag = s;
             i.Text = s.classroom;

@@ -138,8 +138,7 @@ namespace student.UI
 
 		public static void addit (IniEntry e)
 		{
-			var n = (int)e.idx;
-			ilist [n] = e;
+			ilist [(int)e.idx] = e;
 		}
 
 		/// <summary>
