@@ -89,7 +89,7 @@ namespace classmon.Mon
 		}
 
 
-		#region xfg
+		#region web
 
 		public static void http_get (string url)
 		{
@@ -98,7 +98,7 @@ namespace classmon.Mon
 			}
 		}
 
-		#endregion xfg
+		#endregion web
 		#region occasional junk
 
 		public static string html_blank ()
